@@ -223,7 +223,7 @@ namespace MapEditor4WELNOVO
                     // levels are left as they are.
                     for (int i = 0; i < map.Width * map.Height; i++)
                     {
-                        map.Data[i, map.CurrentLevel] = ChipCursor;
+                        map.Data[i, map.CurrentLevel] = (CurrentPage * 52) + ChipCursor;
                     }
                 }
             }
@@ -264,9 +264,6 @@ namespace MapEditor4WELNOVO
                 }
                 NewMap = null;
                 GC.Collect();
-                // This runs even when the new-map dialog is cancelled, inside the confirmed
-                // branch.
-                Edited = false;
             }
         }
 
@@ -298,11 +295,11 @@ namespace MapEditor4WELNOVO
                         // ここまでレイヤー情報
                     string path = "";
                     string target = ofd.FileName;
-                    // Keeps only the text after the last backslash, so the title shows the bare
-                    // file name. With no backslash, the whole name is kept.
+                    // Keeps only the text after the last directory separator, so the title shows
+                    // the bare file name. With no separator, the whole name is kept.
                     while(target.Length > 0)
                     {
-                        int num = target.IndexOf('\\');
+                        int num = target.IndexOf(Path.DirectorySeparatorChar);
                         if (num == -1) break;
                         path = target.Substring(0, num);
                         target = target.Substring(num + 1);
@@ -405,7 +402,7 @@ namespace MapEditor4WELNOVO
                 string target = savefile.FileName;
                 while (target.Length > 0)
                 {
-                    int num = target.IndexOf('\\');
+                    int num = target.IndexOf(Path.DirectorySeparatorChar);
                     if (num == -1) break;
                     path = target.Substring(0, num);
                     target = target.Substring(num + 1);
@@ -422,10 +419,9 @@ namespace MapEditor4WELNOVO
             int left = 8;
             int top = 56;
             int line = 4;
-            // The last page holds only the remainder. For example, 105 chips leave 1 on page 3.
-            // This assumes the count is not an exact multiple of 52, since otherwise the remainder
-            // is 0.
-            int last = CurrentPage + 1 == MaxPage ? (map.hMapChip.Count % 52) : 52;
+            // The last page holds only the remainder. For example, 105 chips leave 1 on page 3,
+            // and 104 leave a full page of 52.
+            int last = CurrentPage + 1 == MaxPage ? ((map.hMapChip.Count - 1) % 52 + 1) : 52;
             // Captures the absolute index before the click changes ChipCursor.
             int p = ChipCursor + CurrentPage * 52;
             if (MouseLClick && InArea(MouseX, left + 108, left + 124) && InArea(MouseY, top, top + 16))
@@ -550,7 +546,9 @@ namespace MapEditor4WELNOVO
                             }
                             if (MouseRClick)
                             {
-                                ChipCursor = map.Data[yy * mapW + xx, map.CurrentLevel];
+                                // The stored index is split back into its page and slot.
+                                CurrentPage = map.Data[yy * mapW + xx, map.CurrentLevel] / 52;
+                                ChipCursor = map.Data[yy * mapW + xx, map.CurrentLevel] % 52;
                             }
                         }
                         // Puts back the captured screen area, so the hover box and cursor never
@@ -646,7 +644,7 @@ namespace MapEditor4WELNOVO
             int width = 140;
             int height = 532;
             int line = 4;
-            int last = CurrentPage + 1 == MaxPage ? (map.hMapChip.Count % 52) : 52;
+            int last = CurrentPage + 1 == MaxPage ? ((map.hMapChip.Count - 1) % 52 + 1) : 52;
 
             #region 窓を半透明で描く
             // Alpha 128 gives the half-transparent panel fill. The blend is set back to 256

@@ -120,12 +120,12 @@ namespace puz15csharp
 						nextMove   = pTemp;
 					}
 				}
-				else
+				else if( flagMoveEnd == FLAG_OFF )
 				{
 					flag = FLAG_OFF;
 				}
 
-				if( pFirst == FLAG_ON || flagMoveEnd == FLAG_ON )
+				if( ( pFirst == FLAG_ON && flag == FLAG_OFF ) || flagMoveEnd == FLAG_ON )
 				{
 					switch( pushDirection )
 					{
