@@ -51,11 +51,10 @@ namespace DxLibDLL
             public int Buttons;
             public int Wheel;
             public bool WasClosed;
-            public Bitmap Front;
 
             public Window()
             {
-                SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.UserPaint | ControlStyles.OptimizedDoubleBuffer, true);
+                SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.UserPaint, true);
                 FormBorderStyle = FormBorderStyle.FixedSingle;
                 MaximizeBox = false;
             }
@@ -73,9 +72,11 @@ namespace DxLibDLL
             protected override void OnMouseWheel(MouseEventArgs e) { Wheel += e.Delta / 120; base.OnMouseWheel(e); }
             protected override void OnFormClosed(FormClosedEventArgs e) { WasClosed = true; base.OnFormClosed(e); }
 
+            // Messages are handled only between a flip and the next drawing, so the back image
+            // then holds the shown frame.
             protected override void OnPaint(PaintEventArgs e)
             {
-                if (Front != null) e.Graphics.DrawImageUnscaled(Front, 0, 0);
+                e.Graphics.DrawImageUnscaled(back, 0, 0);
             }
         }
 
@@ -129,8 +130,6 @@ namespace DxLibDLL
         // Shows the back image, then waits out the rest of a 1/60 s frame as DxLib waits for vsync.
         public static void ScreenFlip()
         {
-            if (window.Front != null) window.Front.Dispose();
-            window.Front = (Bitmap)back.Clone();
             window.Invalidate();
             window.Update();
             int rest = (int)(1000.0 / 60 - frame.Elapsed.TotalMilliseconds);
