@@ -201,9 +201,11 @@ namespace Tests
             Dialogs.Press("選択", "No");
             Command(200);
             Assert.Equal(0, Cell(7, 8, 0));
+            Assert.False(Game.Edited);
             Dialogs.Press("選択", "Yes");
             Command(200);
             Assert.All(Enumerable.Range(0, 400), i => Assert.Equal(2, Game.map.Data[i, 0]));
+            Assert.True(Game.Edited);
             Assert.Equal(4, Game.map.Data[0, 1]);
         }
 

@@ -225,6 +225,7 @@ namespace MapEditor4WELNOVO
                     {
                         map.Data[i, map.CurrentLevel] = (CurrentPage * 52) + ChipCursor;
                     }
+                    Edited = true;
                 }
             }
             // BackGroundColor
@@ -446,7 +447,7 @@ namespace MapEditor4WELNOVO
                         // ChipCursor holds the slot on the current page. The page offset is added
                         // only when painting.
                         ChipCursor = i;
-                        if (p != ChipCursorOld)
+                        if (ChipCursorOld != (CurrentPage * 52) + ChipCursor)
                         {
                             Update();
                         }

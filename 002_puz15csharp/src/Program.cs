@@ -152,9 +152,9 @@ namespace puz15csharp
 						break;
 					}
 
-					// The animation runs 15 frames at 8 pixels each, so the offset goes 120, 112,
-					// ... down to 0; once it reaches 15 all offsets are reset and keys are read
-					// again.
+					// The animation moves 8 pixels a frame, so the offset goes 120, 112, ... down
+					// to 0; once it reaches 15 all offsets are reset, keys are read again and the
+					// next slide starts again at 120.
 					if( 15 == loopAnime )
 					{
 						loopAnime = 0;
@@ -166,7 +166,10 @@ namespace puz15csharp
 							nextMove_Y[k] = 0;
 						}
 					}
-					loopAnime++;
+					else
+					{
+						loopAnime++;
+					}
 				}
 
 				// 入れ替える処理
@@ -198,7 +201,7 @@ namespace puz15csharp
 				// メッセージ処理で閉じられない為の処理
 				if( DX.ProcessMessage() != FLAG_OFF )
 				{
-					return;
+					break;
 				}
 
 				// 画面消去
