@@ -445,7 +445,7 @@ namespace MapEditor4WELNOVO
                     {
                         ChipCursorOld = p;
                         // ChipCursor holds the slot on the current page. The page offset is added
-                        // only when painting.
+                        // wherever the absolute index is needed.
                         ChipCursor = i;
                         if (ChipCursorOld != (CurrentPage * 52) + ChipCursor)
                         {
