@@ -155,7 +155,7 @@ namespace puz15csharp
 					// The animation moves 8 pixels a frame, so the offset goes 120, 112, ... down
 					// to 0; once it reaches 15 all offsets are reset, keys are read again and the
 					// next slide starts again at 120.
-					if( 15 == loopAnime )
+					if( ANIME_SPEED == loopAnime )
 					{
 						loopAnime = 0;
 						flagMoveEnd = FLAG_OFF;
@@ -187,10 +187,10 @@ namespace puz15csharp
 				DrawNumber( pTemp , p , pic, nextMove_X , nextMove_Y);
 
 				// 時間計測
-				timeEnd = (int) (DX.GetNowCount() - timeFirst);
+				timeEnd = DX.GetNowCount() - timeFirst;
 				DX.DrawString( 480 , 0 , timeEnd  + "ミリ秒経過" , white );                          // 前に入れたミリ秒が今時間との差でアウト
 				// 経過時間をミリ秒から秒にする 1000で秒　
-				DX.DrawString( 480, 30 , ((timeEnd - 0) / 1000)  + "秒経過" , white );
+				DX.DrawString( 480, 30 , (timeEnd / 1000)  + "秒経過" , white );
 				DX.DrawString( 480 , 100 , tick + "回動かしました" , white);
 
 				// pFirstを初期化 画像の移動を行うPUSH用
