@@ -35,20 +35,20 @@ namespace puz15csharp
 			}
 			int pFirst = FLAG_OFF;
 			int pushDirection = PUSH_NON;
-			// p[cell] holds the image index drawn in that cell; pTemp is the empty cell, starting
-			// at 15 (bottom right).
+			// p[cell] holds the image index drawn in that cell; freeIndex is the empty cell,
+			// starting at 15 (bottom right).
 			int[] p           = new int[16];
 			int[] nextMove_X  = new int[16];
 			int[] nextMove_Y  = new int[16];
 			int[] pic         = new int[16];
-			int pTemp        = PIECE;
+			int freeIndex    = PIECE;
 			int nextIndex    = 0;
 			int nextMove     = 0;
 			int white        = DX.GetColor( 255, 255, 255);
 			int flag          = FLAG_OFF;
 			int flagMoveEnd   = FLAG_OFF;
 			int timeFirst,timeEnd;
-			int tick = 0;
+			int moveCount = 0;
 			int k ;
 
 			int loopAnime = 0;
@@ -63,7 +63,7 @@ namespace puz15csharp
 			}
 
 			// 初期配置
-			ChgRnd( ref pTemp , ref p );
+			ChgRnd( ref freeIndex , ref p );
 
 			// アーカイブファイル名指定
 			DX.SetDXArchiveExtension( CHG_EXTENSION );
@@ -77,47 +77,47 @@ namespace puz15csharp
 				{
 					// Left moves the tile to the right of the empty cell into it; index 3 gives 4,
 					// and 4 % 4 == 0 means the empty cell is already on the right edge.
-					nextIndex = pTemp + 1;
+					nextIndex = freeIndex + 1;
 					if( nextIndex % 4 != 0 )       // 0以上４以下の数にした時に０以外だとｘの値に＋があるのでアニメーション
 					{
 						pFirst = FLAG_ON;
 						pushDirection = PUSH_LEFT;
-						nextMove   = pTemp;
+						nextMove   = freeIndex;
 					}
 				}
 				else if( ( DX.CheckHitKey( DX.KEY_INPUT_RIGHT ) == FLAG_ON ) && ( flagMoveEnd  == FLAG_OFF )  )
 				{
-					nextIndex = pTemp - 1;
-					// Checks the empty cell itself, since pTemp - 1 would wrap to the row above
-					// when pTemp is at the left edge.
-					if( pTemp % 4 != 0 )
+					nextIndex = freeIndex - 1;
+					// Checks the empty cell itself, since freeIndex - 1 would wrap to the row
+					// above when freeIndex is at the left edge.
+					if( freeIndex % 4 != 0 )
 					{
 						pFirst = FLAG_ON;
 						pushDirection = PUSH_RIGHT;
-						nextMove   = pTemp;
+						nextMove   = freeIndex;
 					}
 				}
 				else if( ( DX.CheckHitKey( DX.KEY_INPUT_UP ) == FLAG_ON ) && ( flagMoveEnd  == FLAG_OFF ) )
 				{
-					nextIndex = pTemp + 4;
+					nextIndex = freeIndex + 4;
 					// The tile below moves up; any index past 15 is off the board.
 					if( nextIndex <= 15 && nextIndex > 0 )
 					{
 						pFirst = FLAG_ON;
 						pushDirection = PUSH_UP;
-						nextMove   = pTemp;
+						nextMove   = freeIndex;
 					}
 				}
 				else if( ( DX.CheckHitKey( DX.KEY_INPUT_DOWN ) == FLAG_ON ) && ( flagMoveEnd  == FLAG_OFF )  )
 				{
-					nextIndex = pTemp - 4;
+					nextIndex = freeIndex - 4;
 					// The tile above moves down; a negative index means the empty cell is on the
 					// top row.
 					if( nextIndex >= 0 )
 					{
 						pFirst = FLAG_ON;
 						pushDirection = PUSH_DOWN;
-						nextMove   = pTemp;
+						nextMove   = freeIndex;
 					}
 				}
 				else if( flagMoveEnd == FLAG_OFF )
@@ -178,20 +178,20 @@ namespace puz15csharp
 					// The swap happens on the first frame of a press, and flag stops it repeating
 					// while the key is held; the tile is then drawn sliding from its old cell into
 					// the new one.
-					Swap( ref p[ pTemp ], ref p[ nextIndex ] );
-					pTemp = nextIndex;
-					tick++;
+					Swap( ref p[ freeIndex ], ref p[ nextIndex ] );
+					freeIndex = nextIndex;
+					moveCount++;
 					flag = FLAG_ON;                    // 入れ替えフラグ
 				}
 
-				DrawNumber( pTemp , p , pic, nextMove_X , nextMove_Y);
+				DrawNumber( freeIndex , p , pic, nextMove_X , nextMove_Y);
 
 				// 時間計測
 				timeEnd = DX.GetNowCount() - timeFirst;
 				DX.DrawString( 480 , 0 , timeEnd  + "ミリ秒経過" , white );                          // 前に入れたミリ秒が今時間との差でアウト
 				// 経過時間をミリ秒から秒にする 1000で秒　
 				DX.DrawString( 480, 30 , (timeEnd / 1000)  + "秒経過" , white );
-				DX.DrawString( 480 , 100 , tick + "回動かしました" , white);
+				DX.DrawString( 480 , 100 , moveCount + "回動かしました" , white);
 
 				// pFirstを初期化 画像の移動を行うPUSH用
 				pFirst = FLAG_OFF;
