@@ -266,7 +266,7 @@ namespace puz15csharp
 		static void ChgRnd(ref int freeIndex , ref int[] p)
 		{
 			int limit = FLAG_OFF;
-			int pTemp = FLAG_OFF;
+			int pTemp = 0;
 			int rnd_Time;
 			int rnd_Num;
 
@@ -282,29 +282,28 @@ namespace puz15csharp
 				{
 					case 1:
 						pTemp = freeIndex + 1;
-						if( pTemp % 4 != PUSH_NON)
+						if( pTemp % 4 != 0)
 						{
 							limit = FLAG_ON;
 						}
 					break;
 					case 2:
 						pTemp = freeIndex - 1;
-						if( freeIndex % 4 != PUSH_NON)
+						if( freeIndex % 4 != 0)
 						{
 							limit = FLAG_ON;
 						}
 					break;
 					case 3:
-						// PUSH_DOWN * PUSH_DOWN is 4, one row.
-						pTemp = freeIndex + PUSH_DOWN * PUSH_DOWN;
-						if( pTemp <= PIECE && pTemp > PUSH_NON)
+						pTemp = freeIndex + 4;
+						if( pTemp <= PIECE && pTemp > 0)
 						{
 							limit = FLAG_ON;
 						}
 					break;
 					case 4:
-						pTemp = freeIndex - PUSH_DOWN * PUSH_DOWN;
-						if( pTemp >= PUSH_NON)
+						pTemp = freeIndex - 4;
+						if( pTemp >= 0)
 						{
 							limit = FLAG_ON;
 						}
