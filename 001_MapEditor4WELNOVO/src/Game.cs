@@ -501,12 +501,12 @@ namespace MapEditor4WELNOVO
                             cx + 32 + 4,
                             cy + 36 + 4,
                             DX.GetColor(0, 255, 0),
-                            1
+                            DX.TRUE
                             );
                         // The cursor image is drawn first so that the pixel under the mouse can be
                         // tested against pure red. The cell only counts as hit where the cursor
                         // shape covers the mouse, not across the whole 32x24 bounding box.
-                        DX.DrawGraph(cx, cy, map.hCursor, 0);
+                        DX.DrawGraph(cx, cy, map.hCursor, DX.FALSE);
                         // 高さ取得
                         if (DX.GetPixel(MouseX, MouseY) == DX.GetColor(255, 0, 0))
                         {
@@ -554,7 +554,7 @@ namespace MapEditor4WELNOVO
                         }
                         // Puts back the captured screen area, so the hover box and cursor never
                         // stay in the frame.
-                        DX.DrawGraph(cx - 4, cy - 4, tmp, 0);
+                        DX.DrawGraph(cx - 4, cy - 4, tmp, DX.FALSE);
                         DX.DeleteGraph(tmp);
                     }
                 }
@@ -614,7 +614,7 @@ namespace MapEditor4WELNOVO
 
         private static void DrawScreen()
         {
-            DX.DrawBox(0, 0, ClientWidth, ClientHeight, BGColor, 1);
+            DX.DrawBox(0, 0, ClientWidth, ClientHeight, BGColor, DX.TRUE);
             // ここよりゲームのコードを記述します。
 
             #region マップの描画

@@ -97,15 +97,15 @@ namespace MapEditor4WELNOVO
 						x = x0 + k * 16 + j * -16;
 						y = y0 + k * 12 + j * 12 - i * 4;
 						if (!cursor_is_drawn && (grp_x == CursorX) && (grp_y == CursorY) && (i == CurrentLevel)) {
-							DX.DrawGraph(x, y, grp, 1);
+							DX.DrawGraph(x, y, grp, DX.TRUE);
 							// The cursor is blended at half strength over the tile, then the mode
 							// is reset so later tiles draw opaque.
-							DX.SetDrawBlendMode(1, 128);
-							DX.DrawGraph(x, y, hCursor, 1);
-							DX.SetDrawBlendMode(1, 255);
+							DX.SetDrawBlendMode(DX.DX_BLENDMODE_ALPHA, 128);
+							DX.DrawGraph(x, y, hCursor, DX.TRUE);
+							DX.SetDrawBlendMode(DX.DX_BLENDMODE_ALPHA, 255);
 							cursor_is_drawn = true;
 						} else {
-							DX.DrawGraph(x, y, grp, 1);
+							DX.DrawGraph(x, y, grp, DX.TRUE);
 						}
 					}
 				}
