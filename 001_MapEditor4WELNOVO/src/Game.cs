@@ -294,7 +294,6 @@ namespace MapEditor4WELNOVO
                     int width = Convert.ToInt32(((XmlAttribute)att.Item(1)).Value);
                     int height = Convert.ToInt32(((XmlAttribute)att.Item(2)).Value);
                         // ここまでレイヤー情報
-                    string path = "";
                     string target = ofd.FileName;
                     // Keeps only the text after the last directory separator, so the title shows
                     // the bare file name. With no separator, the whole name is kept.
@@ -302,7 +301,6 @@ namespace MapEditor4WELNOVO
                     {
                         int num = target.IndexOf(Path.DirectorySeparatorChar);
                         if (num == -1) break;
-                        path = target.Substring(0, num);
                         target = target.Substring(num + 1);
                     }
                     string fileName = target;
@@ -399,13 +397,11 @@ namespace MapEditor4WELNOVO
                 stream.WriteLine("</Map>");
                 #endregion
                 stream.Close();
-                string path = "";
                 string target = savefile.FileName;
                 while (target.Length > 0)
                 {
                     int num = target.IndexOf(Path.DirectorySeparatorChar);
                     if (num == -1) break;
-                    path = target.Substring(0, num);
                     target = target.Substring(num + 1);
                 }
                 string fileName = target;
@@ -470,7 +466,6 @@ namespace MapEditor4WELNOVO
                 {
                     int xx = viewX + i;
                     int yy = viewY + j;
-                    int index = yy * mapW + xx;
 
                     if (xx < 0 || mapW <= xx || yy < 0 || mapH <= yy) continue;
 
@@ -485,7 +480,6 @@ namespace MapEditor4WELNOVO
                         // screen area under the hover box so the area can be put back afterwards.
                         int tmp = DX.MakeGraph(32 + 8, 32 + 8 + 4);
                         int wheel = MouseWheel;
-                        float zoom = 1;
                         // The capture must happen before the box and cursor are drawn. Otherwise
                         // the restore at the end would keep them on screen.
                         DX.GetDrawScreenGraph(
@@ -518,7 +512,6 @@ namespace MapEditor4WELNOVO
                             map.CursorX = xx;
                             map.CursorY = yy;
 
-                            IsFinded = true; // 発見メモ
                             if (map.CursorX != CursorXOld || map.CursorY != CursorYOld) Update();
                             #region MouseWheel
                             if (wheel != 0)

@@ -78,7 +78,6 @@ namespace MapEditor4WELNOVO
 					for (int k = -ViewWidth; k <= ViewWidth; k++) {
 						int grp_x = ViewX + k;
 						int grp_y = ViewY + j;
-						int grp_n = grp_y * Width + grp_x;
 						
 						int grp;
 						if (grp_x < 0 || grp_x >= Width || grp_y < 0 || grp_y >= Height) continue;
