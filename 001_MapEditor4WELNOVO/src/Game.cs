@@ -124,7 +124,7 @@ namespace MapEditor4WELNOVO
                 XmlAttributeCollection att = noteFirstChild.Attributes;
                 // The image path is read by position from the first attribute of the Chip
                 // element's first child, not by attribute name.
-                XmlAttribute e = (XmlAttribute)att.Item(0);
+                XmlAttribute e = att[0];
                 int i = DX.LoadGraph(e.Value);
                 // A chip whose image fails to load is skipped, so later chips shift down one
                 // index.
@@ -290,9 +290,9 @@ namespace MapEditor4WELNOVO
                     // the order Save writes them, so reordering either side breaks loading.
                     XmlNode item = root.GetElementsByTagName("Layer").Item(0);
                     XmlAttributeCollection att = item.Attributes;
-                    int id = Convert.ToInt32(((XmlAttribute)att.Item(0)).Value);
-                    int width = Convert.ToInt32(((XmlAttribute)att.Item(1)).Value);
-                    int height = Convert.ToInt32(((XmlAttribute)att.Item(2)).Value);
+                    int id = Convert.ToInt32(att[0].Value);
+                    int width = Convert.ToInt32(att[1].Value);
+                    int height = Convert.ToInt32(att[2].Value);
                         // ここまでレイヤー情報
                     string target = ofd.FileName;
                     // Keeps only the text after the last directory separator, so the title shows
@@ -320,8 +320,8 @@ namespace MapEditor4WELNOVO
                         XmlAttributeCollection att2 = item2.Attributes;
                         // Point attributes are read by position (x, then y), matching the order
                         // Save writes them.
-                        int x = Convert.ToInt32(((XmlAttribute)att2.Item(0)).Value);
-                        int y = Convert.ToInt32(((XmlAttribute)att2.Item(1)).Value);
+                        int x = Convert.ToInt32(att2[0].Value);
+                        int y = Convert.ToInt32(att2[1].Value);
                         // 図形のパーツの情報を取得
                         XmlNodeList pointList2 = item2.ChildNodes;
                         for (int nJ = 0; nJ < pointList2.Count; nJ++)
@@ -333,8 +333,8 @@ namespace MapEditor4WELNOVO
 
                             // Chip attributes are read by position (id, then height), in the order
                             // Save writes them. The height value is used as the level index.
-                            int z = Convert.ToInt32(((XmlAttribute)att3.Item(0)).Value);
-                            int c = Convert.ToInt32(((XmlAttribute)att3.Item(1)).Value);
+                            int z = Convert.ToInt32(att3[0].Value);
+                            int c = Convert.ToInt32(att3[1].Value);
                             // The file stores chip ids one lower than the in-memory value, and
                             // Save subtracts the same 1. Adding it back keeps 0 reserved for
                             // NULLChip.
