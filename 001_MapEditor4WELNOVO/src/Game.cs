@@ -315,30 +315,30 @@ namespace MapEditor4WELNOVO
                     for (int nI = 0; nI < pointList.Count; nI++)
                     {
                         // 図形を選択
-                        XmlNode item2 = pointList.Item(nI);
+                        XmlNode point = pointList.Item(nI);
                         // 図形の属性を取得
-                        XmlAttributeCollection att2 = item2.Attributes;
+                        XmlAttributeCollection pointAtt = point.Attributes;
                         // Point attributes are read by position (x, then y), matching the order
                         // Save writes them.
-                        int x = Convert.ToInt32(att2[0].Value);
-                        int y = Convert.ToInt32(att2[1].Value);
+                        int x = Convert.ToInt32(pointAtt[0].Value);
+                        int y = Convert.ToInt32(pointAtt[1].Value);
                         // 図形のパーツの情報を取得
-                        XmlNodeList pointList2 = item2.ChildNodes;
-                        for (int nJ = 0; nJ < pointList2.Count; nJ++)
+                        XmlNodeList chipList = point.ChildNodes;
+                        for (int nJ = 0; nJ < chipList.Count; nJ++)
                         {
                             // 図形のパーツを選択
-                            XmlNode item3 = pointList2.Item(nJ);
+                            XmlNode chip = chipList.Item(nJ);
                             // 図形のパーツの属性を取得
-                            XmlAttributeCollection att3 = item3.Attributes;
+                            XmlAttributeCollection chipAtt = chip.Attributes;
 
                             // Chip attributes are read by position (id, then height), in the order
                             // Save writes them. The height value is used as the level index.
-                            int z = Convert.ToInt32(att3[0].Value);
-                            int c = Convert.ToInt32(att3[1].Value);
+                            int chipId = Convert.ToInt32(chipAtt[0].Value);
+                            int level = Convert.ToInt32(chipAtt[1].Value);
                             // The file stores chip ids one lower than the in-memory value, and
                             // Save subtracts the same 1. Adding it back keeps 0 reserved for
                             // NULLChip.
-                            map.Data[y * map.Width + x, c] = z + 1;
+                            map.Data[y * map.Width + x, level] = chipId + 1;
                         }
                     }
                     #endregion
